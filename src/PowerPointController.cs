@@ -160,6 +160,12 @@ namespace PresenSota
                     {
                         this.presentation.Close();
                     }
+                }
+                catch (Exception)
+                {
+                }
+                try
+                {
                     if (this.pptApp != null)
                     {
                         this.pptApp.Quit();
