@@ -330,7 +330,7 @@ namespace PresenSota
                 bool isValidId = true;
                 foreach (RobotConnection rc in this.pptController.rcl.rcs)
                 {
-                    if (rc.ID <= 0)
+                    if (rc.useFlag && rc.ID <= 0)
                     {
                         isValidId = false;
                         break;
@@ -395,6 +395,12 @@ namespace PresenSota
             {
                 MessageBox.Show(err.Message + "\n" + err.StackTrace,
                     PresenSota.Properties.Settings.Default.ExeName, MessageBoxButton.OK, MessageBoxImage.Error);
+                foreach (RobotManager rm in this.pptController.rms)
+                {
+                    rm.Close();
+                }
+                this.pptController.rms.Clear();
+                return;
             }
 
             bool tmpFixUpPitch = (bool)this.checkBoxFixUpPitch.IsChecked;
@@ -430,6 +436,7 @@ namespace PresenSota
             dlg.CheckPathExists = true;                     // 存在するパスのみ許可する
 
             if (!String.IsNullOrEmpty(this.textBoxPPTFileName.Text)
+                && this.textBoxPPTFileName.Text.IndexOfAny(Path.GetInvalidPathChars()) < 0
                 && System.IO.Directory.Exists(System.IO.Path.GetDirectoryName(this.textBoxPPTFileName.Text)))
             {
                 dlg.InitialDirectory = System.IO.Path.GetDirectoryName(this.textBoxPPTFileName.Text);    // 前回のフォルダを復元する
@@ -838,7 +845,7 @@ namespace PresenSota
         private void ChangeCtlEnable()
         {
             bool isExistFlg = File.Exists(this.textBoxPPTFileName.Text);
-            string ext = Path.GetExtension(this.textBoxPPTFileName.Text);
+            string ext = isExistFlg ? Path.GetExtension(this.textBoxPPTFileName.Text).ToLowerInvariant() : "";
             bool isPPTX = (ext == EXT_PPTX || ext == EXT_PPT || ext == EXT_PPTM);
             bool isLoop = ((bool)this.checkBoxLoop.IsChecked);
 
@@ -854,7 +861,7 @@ namespace PresenSota
                 this.buttonStart.IsEnabled = false;
                 this.textBoxStartPage.IsEnabled = false;
             }
-            this.textBoxStartPage.IsEnabled = !isLoop;
+            this.textBoxStartPage.IsEnabled &= !isLoop;
         }
     }
 }
