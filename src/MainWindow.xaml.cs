@@ -49,7 +49,7 @@ namespace PresenSota
 
         private string[] args = Environment.GetCommandLineArgs();
         private bool isAutoExit = false;
-        private Dispatcher _dispather;
+        private Dispatcher _dispatcher;
 
         private PowerPointController pptController = null;
 
@@ -80,7 +80,7 @@ namespace PresenSota
             bool? isupper = null;
             int? startpage = null;
 
-            bool isexedicated = false;
+            bool isAutoStart = false;
 
             if (this.args.Length > 1)
             {
@@ -147,7 +147,7 @@ namespace PresenSota
                             break;
 
                         case SWITCH_EXE:
-                            isexedicated = true;
+                            isAutoStart = true;
                             break;
 
                         case SWITCH_ISUPPER:
@@ -196,7 +196,7 @@ namespace PresenSota
                 Environment.Exit(1);
             }
 
-            this._dispather = Dispatcher.CurrentDispatcher;
+            this._dispatcher = Dispatcher.CurrentDispatcher;
 
             bool tmp_isloop = false;
             if (isupper != null)
@@ -221,7 +221,7 @@ namespace PresenSota
 
             ChangeCtlEnable();
 
-            if (isexedicated)
+            if (isAutoStart)
             {
                 if (this.buttonStartMiddle.IsEnabled && startpage is int)
                 {
@@ -413,7 +413,7 @@ namespace PresenSota
                 {
                     try
                     {
-                        this._dispather.BeginInvoke((Action)(() =>
+                        this._dispatcher.BeginInvoke((Action)(() =>
                         {
                             Application.Current.Shutdown();
 
@@ -568,15 +568,15 @@ namespace PresenSota
 
                 dataGridRobotConnection.SelectedItem = this.DraggedItem;
 
-                var queryInc3 = beforeRC.Select((v, i) => new { Value = v, Index = i });
-                foreach (var re1 in queryInc3)
+                var indexedBeforeRC = beforeRC.Select((v, i) => new { Value = v, Index = i });
+                foreach (var before in indexedBeforeRC)
                 {
-                    RobotConnection target = this.pptController.rcl.rcs[re1.Index];
-                    target.ID = re1.Value.ID;
-                    target.voicetypeIntonation = re1.Value.voicetypeIntonation;
-                    target.voicetypeModel = re1.Value.voicetypeModel;
-                    target.voicetypePitch = re1.Value.voicetypePitch;
-                    target.voicetypeSpeechRate = re1.Value.voicetypeSpeechRate;
+                    RobotConnection target = this.pptController.rcl.rcs[before.Index];
+                    target.ID = before.Value.ID;
+                    target.voicetypeIntonation = before.Value.voicetypeIntonation;
+                    target.voicetypeModel = before.Value.voicetypeModel;
+                    target.voicetypePitch = before.Value.voicetypePitch;
+                    target.voicetypeSpeechRate = before.Value.voicetypeSpeechRate;
                 }
 
                 dataGridRobotConnection.Items.Refresh();
@@ -625,7 +625,7 @@ namespace PresenSota
             {
                 if (this.pptController.IsPresentationRunning())
                 {
-                    this.pptController.NextForciblye();
+                    this.pptController.NextForcibly();
                 }
             }
         }
@@ -674,8 +674,8 @@ namespace PresenSota
 
         private bool IsNumericText(string currentText, string newText)
         {
-            float abc;
-            return !(float.TryParse(this.textBoxStartPage.Text + newText, out abc) |
+            float value;
+            return !(float.TryParse(this.textBoxStartPage.Text + newText, out value) |
                 (this.textBoxStartPage.Text.Length == 0 && newText == "+" || newText == "-"));
         }  
 
@@ -689,14 +689,14 @@ namespace PresenSota
             {
                 return;
             }
-            Dispatcher dispacher = Application.Current.Dispatcher;
+            Dispatcher dispatcher = Application.Current.Dispatcher;
 
-            if (dispacher.CheckAccess())
+            if (dispatcher.CheckAccess())
             {
                 WindowState = targetState;
                 return;
             }
-            dispacher.Invoke(() => WindowState = targetState);
+            dispatcher.Invoke(() => WindowState = targetState);
         }
 
         private void checkBoxFixUpPitch_Checked(object sender, RoutedEventArgs e)

@@ -87,7 +87,7 @@ namespace PresenSota
         /// <summary>
         /// 今のスライドの残りのノートを飛ばし，話し中のロボットが話し終わったら次のスライドへ進む
         /// </summary>
-        public void NextForciblye()
+        public void NextForcibly()
         {
             this.isNext = true;
         }
