@@ -541,29 +541,23 @@ namespace PresenSota
 
             if (targetItem != null && this.DraggedItem != targetItem)
             {
-                List<int> IDList = new List<int>();
-                foreach (RobotConnection rc in this.pptController.rcl.rcs)
-                {
-                    IDList.Add(rc.ID);
-                }
                 ObservableCollection<RobotConnection> beforeRC = new ObservableCollection<RobotConnection>();
                 foreach (RobotConnection rc in this.pptController.rcl.rcs)
                 {
                     beforeRC.Add(new RobotConnection(rc));
                 }
                 int sourceIndex = this.pptController.rcl.rcs.IndexOf(this.DraggedItem);
-                int targetIndex = this.pptController.rcl.rcs.IndexOf(targetItem);
 
                 this.pptController.rcl.rcs.Remove(this.DraggedItem);
 
-                int targetIndex2 = this.pptController.rcl.rcs.IndexOf(targetItem);
-                if (targetIndex2 >= sourceIndex)
+                int targetIndex = this.pptController.rcl.rcs.IndexOf(targetItem);
+                if (targetIndex >= sourceIndex)
                 {
-                    this.pptController.rcl.rcs.Insert(targetIndex2 + 1, this.DraggedItem);
+                    this.pptController.rcl.rcs.Insert(targetIndex + 1, this.DraggedItem);
                 }
                 else
                 {
-                    this.pptController.rcl.rcs.Insert(targetIndex2, this.DraggedItem);
+                    this.pptController.rcl.rcs.Insert(targetIndex, this.DraggedItem);
                 }
 
                 dataGridRobotConnection.SelectedItem = this.DraggedItem;
@@ -621,7 +615,7 @@ namespace PresenSota
 
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key.ToString() == "Right")
+            if (e.Key == Key.Right)
             {
                 if (this.pptController.IsPresentationRunning())
                 {
@@ -638,7 +632,7 @@ namespace PresenSota
         {
             ChangeCtlEnable();
             this.textBoxLoopNumber.IsEnabled = true;
-            this.textBoxLoopNumber.Text = 0 + "";
+            this.textBoxLoopNumber.Text = "0";
 
         }
 
@@ -655,21 +649,12 @@ namespace PresenSota
 
         private void textBoxStartPage_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool result = false;
-            int outValue;
-
-            result = Int32.TryParse(this.textBoxStartPage.Text + e.Text, out outValue);
-
-            e.Handled = !(result);
+            e.Handled = !Int32.TryParse(this.textBoxStartPage.Text + e.Text, out _);
         }
 
         private void textBoxLoopNumber_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
-            bool result = false;
-            int outValue;
-            result = Int32.TryParse(this.textBoxLoopNumber.Text + e.Text, out outValue);
-
-            e.Handled = !(result);
+            e.Handled = !Int32.TryParse(this.textBoxLoopNumber.Text + e.Text, out _);
         }
 
         private bool IsNumericText(string currentText, string newText)
@@ -713,7 +698,6 @@ namespace PresenSota
 
         private void dataGridRobotConnection_AddingNewItem(object sender, AddingNewItemEventArgs e)
         {
-            var dataGrid = ((RobotConnection)(this.dataGridRobotConnection.SelectedItem));
             var newRC = new RobotConnection();
             newRC.ID = this.pptController.rcl.GetNextID();
             e.NewItem = newRC;
@@ -721,7 +705,6 @@ namespace PresenSota
 
         private void dataGridRobotConnection_SourceUpdated(object sender, DataTransferEventArgs e)
         {
-            var dataGrid = ((RobotConnection)(this.dataGridRobotConnection.SelectedItem));
             this.dataGridRobotConnection.Items.Refresh();
         }
 
@@ -752,8 +735,6 @@ namespace PresenSota
                     {
                         try
                         {
-                            var dataGrid = ((RobotConnection)(this.dataGridRobotConnection.SelectedItem));
-
                             foreach (RobotConnection rc in this.pptController.rcl.rcs)
                             {
                                 int cnt = 0;
@@ -816,7 +797,7 @@ namespace PresenSota
         {
             VoiceTypeSettingWindow subWindow = new VoiceTypeSettingWindow(this.pptController.rcl.rcs);
             bool? isOk = subWindow.ShowDialog();
-            if(isOk != null && (bool)isOk)
+            if (isOk == true)
             {
                 this.pptController.rcl.rcs = subWindow.localRcs;
                 this.dataGridRobotConnection.ItemsSource = this.pptController.rcl.rcs;
