@@ -395,11 +395,7 @@ namespace PresenSota
             {
                 MessageBox.Show(err.Message + "\n" + err.StackTrace,
                     PresenSota.Properties.Settings.Default.ExeName, MessageBoxButton.OK, MessageBoxImage.Error);
-                foreach (RobotManager rm in this.pptController.rms)
-                {
-                    rm.Close();
-                }
-                this.pptController.rms.Clear();
+                this.pptController.CloseRobots();
                 return;
             }
 

@@ -92,6 +92,18 @@ namespace PresenSota
             this.isNext = true;
         }
 
+        /// <summary>
+        /// ロボットとの接続を閉じる
+        /// </summary>
+        public void CloseRobots()
+        {
+            foreach (RobotManager rm in this.rms)
+            {
+                rm.Close();
+            }
+            this.rms.Clear();
+        }
+
         public void Dispose()
         {
             this.isStop = true;
@@ -177,11 +189,7 @@ namespace PresenSota
                 this.presentation = null;
                 this.pptApp = null;
 
-                foreach (RobotManager rm in this.rms)
-                {
-                    rm.Close();
-                }
-                this.rms.Clear();
+                this.CloseRobots();
                 this.isRunning = false;
             }
             this.mainWindow.ChangeWindowState(WindowState.Normal);

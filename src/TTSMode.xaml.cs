@@ -21,7 +21,7 @@ namespace PresenSota
             this.enableRobots = this.ConnectRobots();
             if (!this.enableRobots)
             {
-                this.CloseRobots();
+                this.pptController.CloseRobots();
             }
         }
 
@@ -68,18 +68,6 @@ namespace PresenSota
             return true;
         }
 
-        /// <summary>
-        /// ロボットとの接続を閉じる
-        /// </summary>
-        private void CloseRobots()
-        {
-            foreach (RobotManager rm in this.pptController.rms)
-            {
-                rm.Close();
-            }
-            this.pptController.rms.Clear();
-        }
-
         private async void buttonSpeak_Click(object sender, RoutedEventArgs e)
         {
             string text = this.textBoxSpeech.Text;
@@ -104,7 +92,7 @@ namespace PresenSota
 
         private void Window_Closed(object sender, EventArgs e)
         {
-            this.CloseRobots();
+            this.pptController.CloseRobots();
         }
     }
 }
